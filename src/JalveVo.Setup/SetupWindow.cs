@@ -10,7 +10,7 @@ using System.Windows.Forms;
 using Forms = System.Windows.Forms;
 
 internal sealed class SetupWindow : Form {
-  private const string DownloadUrl = "https://www.dropbox.com/scl/fi/DOWNLOAD_ID_PLACEHOLDER/Waifu-Kombat-Alpha-v0.1.174-2026-12-05.zip?rlkey=RLKEY_PLACEHOLDER&dl=1";
+  internal const string DownloadUrl = "https://www.dropbox.com/scl/fi/DOWNLOAD_ID_PLACEHOLDER/Waifu-Kombat-Alpha-v0.1.174-2026-12-05.zip?rlkey=RLKEY_PLACEHOLDER&dl=1";
   private readonly Forms.ComboBox lang = new Forms.ComboBox();
   private readonly Forms.Label zipLabel = new Forms.Label();
   private readonly Forms.Label destinationLabel = new Forms.Label();
