@@ -9,7 +9,7 @@ internal sealed class PackageSource : IDisposable {
   internal string FileName { get; private set; }
   internal static PackageSource Open(string zip, string target, bool de, Action<int,string> update, CancellationToken token) {
     if(File.Exists(zip))return new PackageSource{FileName=zip};
-    string home=Path.GetDirectoryName(Core.Destination(target,de)); Directory.CreateDirectory(home);
+    target=Core.Destination(target,de); string home=Path.GetDirectoryName(target); Directory.CreateDirectory(home);
     var spec=new DownloadSpec{Url=SetupWindow.DownloadUrl,Hash="eebedf626ba5a337eb1c45b514e8a7220c36b5aa648b89185d548b8fb9d66f13",Bytes=3798074490L};
     Core.RequireFree(new DriveInfo(Path.GetPathRoot(home)).AvailableFreeSpace,spec.Bytes,de);
     return Download(spec,Path.Combine(home,Core.ShortHash(target).Substring(0,12)+".wk.zip"),de,update,token);
